@@ -31,6 +31,7 @@ namespace App.ViewModels
         OnPropertyChanged(nameof(Anzeigename));
         OnPropertyChanged(nameof(Anzeigekürzel));
         OnPropertyChanged(nameof(IsRequesting));
+        OnPropertyChanged(nameof(Uri));
       };
     }
 
@@ -40,6 +41,7 @@ namespace App.ViewModels
     public string Anzeigename => Connection.Anzeigename;
     public string Anzeigekürzel => Connection.Anzeigekürzel;
     public bool IsRequesting => Connection.IsRequesting;
+    public string Uri => Connection.Uri;
     public ViewModelBase PrimaryViewModel { get; private set; }
     public ViewModelBase DialogViewModel { get; private set; }
     public bool SidebarVisible { get; private set; }

@@ -34,7 +34,7 @@ public partial class LoginView : UserControl
         if (OperatingSystem.IsAndroid())
         {
             // The typed text is hidden by a transparent brush, and the overlay button shows
-            // PasswortChar instead.
+            // PasswortAndroid instead.
             tbPasswort.PasswordChar = default;
             tbPasswort.Foreground = Brushes.Transparent;
             bPasswortAndroid.IsVisible = true;

@@ -1,0 +1,11 @@
+using Avalonia.Controls;
+
+namespace App.Views;
+
+public partial class MessageView : UserControl
+{
+    public MessageView()
+    {
+        InitializeComponent();
+    }
+}
