@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using App.Models;
@@ -20,12 +21,14 @@ public class ServerTests
         return data;
     }
 
-    private static async Task<string> Info(string name)
+    private static async Task<List<Tuple<string, string>>> InfoEinträge()
     {
         var info = new InfoViewModel();
         await Warten(() => info.Items.Count > 0);
-        return info.Items.Single(i => i.Item1 == name).Item2;
+        return info.Items;
     }
+
+    private static async Task<string> Info(string name) => (await InfoEinträge()).Single(i => i.Item1 == name).Item2;
 
     [AvaloniaFact]
     public async Task Anmeldung_mit_Passwort_speichert_Sitzungsschlüssel()
@@ -107,15 +110,13 @@ public class ServerTests
     public async Task Info_zeigt_Servereinträge_und_Diensthost_sortiert()
     {
         await Anmelden();
-        var info = new InfoViewModel();
-        await Warten(() => info.Items.Count > 0);
-        Assert.Equal(new[] { "Benutzer", "Diensthost", "Ereignisse", "Serverzeit", "Zuletzt" }, info.Items.Select(i => i.Item1));
-        Assert.Equal($"http://127.0.0.1:{ServerPort}/", info.Items[1].Item2);
+        var info = await InfoEinträge();
+        Assert.Equal(new[] { "Benutzer", "Diensthost", "Ereignisse", "Serverzeit", "Zuletzt" }, info.Select(i => i.Item1));
+        Assert.Equal($"http://127.0.0.1:{ServerPort}/", info[1].Item2);
 
         await Zurücksetzen();
-        info = new InfoViewModel();
-        await Warten(() => info.Items.Count > 0);
-        Assert.Equal(("Status", "Nicht verbunden"), (info.Items.Single().Item1, info.Items.Single().Item2));
+        info = await InfoEinträge();
+        Assert.Equal(("Status", "Nicht verbunden"), (info.Single().Item1, info.Single().Item2));
     }
 
     [AvaloniaFact]
