@@ -38,6 +38,12 @@ public class ServerTests
         Assert.Equal(("Max Muster", "MM"), (Main.Anzeigename, Main.Anzeigekürzel));
         Assert.NotEmpty(Main.Data.SessionKey);
         Assert.Equal(Main.Data.SessionKey, (await Gespeichert()).SessionKey);
+
+        // Umlauts in user name and password reach the server as typed, and the key header after them too.
+        await Zurücksetzen();
+        await AnmeldungVorbereiten("jmüller", "schlüssel").OkAction();
+        Assert.Equal("Jana Müller", Main.Anzeigename);
+        Assert.Equal("jmüller", await Info("Benutzer"));
     }
 
     [AvaloniaFact]

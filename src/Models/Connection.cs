@@ -66,7 +66,7 @@ namespace App.Models
                 // password, so a stored key makes the password argument ignored here.
                 client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue(
                     "Basic",
-                    Convert.ToBase64String(Encoding.ASCII.GetBytes(Data.Benutzer + ":" + (string.IsNullOrEmpty(Data.SessionKey) ? Passwort : Data.SessionKey))));
+                    Convert.ToBase64String(Encoding.UTF8.GetBytes(Data.Benutzer + ":" + (string.IsNullOrEmpty(Data.SessionKey) ? Passwort : Data.SessionKey))));
                 var result = await SendRequestAsync("login", new System.Collections.Generic.Dictionary<string, string> { });
                 Anzeigename = result["Anzeigename"];
                 Anzeigekürzel = result["Anzeigekürzel"];
@@ -77,7 +77,7 @@ namespace App.Models
                     Data.SessionKey = result["SessionKey"];
                     client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue(
                         "Basic",
-                        Convert.ToBase64String(Encoding.ASCII.GetBytes(Data.Benutzer + ":" + Data.SessionKey)));
+                        Convert.ToBase64String(Encoding.UTF8.GetBytes(Data.Benutzer + ":" + Data.SessionKey)));
                 }
                 await Data.SaveAsync(true);
             }

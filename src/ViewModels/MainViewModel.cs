@@ -112,6 +112,8 @@ namespace App.ViewModels
       }
       else
       {
+        // The page left behind releases what it holds, such as the terminal's clock timer.
+        (PrimaryViewModel as IDisposable)?.Dispose();
         PrimaryViewModel = ViewModel;
         OnPropertyChanged(nameof(PrimaryViewModel));
       }

@@ -101,12 +101,12 @@ namespace App.ViewModels
             Message = text.Trim();
 
             // Copying is offered only when the top level has a clipboard; otherwise the right
-            // button text is blanked. The handler is added with +=, so the expand action stays in
-            // the delegate and runs again on each press.
+            // button text is blanked. The copy handler replaces the expand action, so each press
+            // copies once.
             if (MainViewModel.TopLevel.Clipboard is not null)
             {
               RightText = "Kopieren";
-              rightAction += async () =>
+              rightAction = async () =>
               {
                 await MainViewModel.TopLevel.Clipboard.SetTextAsync(text);
               };

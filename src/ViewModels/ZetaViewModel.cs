@@ -6,7 +6,7 @@ using System.Threading.Tasks;
 
 namespace App.ViewModels
 {
-  public class ZetaViewModel : ViewModelBase
+  public class ZetaViewModel : ViewModelBase, IDisposable
   {
     private Timer timer;
     /// <summary>
@@ -19,9 +19,12 @@ namespace App.ViewModels
     public ZetaViewModel()
     {
       // The timer fires at once and then every 1000 ms to refresh the clock. It runs on a
-      // thread-pool thread, and the field keeps it referenced so it is not collected.
+      // thread-pool thread, and the field keeps it referenced until Dispose stops it when the
+      // page is left.
       timer = new Timer(state => { CurrentTime = DateTime.Now; }, null, 0, 1000);
     }
+
+    public void Dispose() => timer.Dispose();
 
     public DateTime CurrentTime
     {

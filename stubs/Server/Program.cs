@@ -27,7 +27,7 @@ var erfasst = new ConcurrentQueue<(string Benutzer, string Ereignis, DateTime Ze
 {
     var header = request.Headers.Authorization.ToString();
     string[] teile;
-    try { teile = Encoding.ASCII.GetString(Convert.FromBase64String(header.StartsWith("Basic ") ? header[6..] : "")).Split(':', 2); }
+    try { teile = Encoding.UTF8.GetString(Convert.FromBase64String(header.StartsWith("Basic ") ? header[6..] : "")).Split(':', 2); }
     catch (FormatException) { return (null, null); }
     var konto = konten.FirstOrDefault(k => teile.Length == 2 && k.Benutzer == teile[0]);
     if (konto != null && teile[1] == konto.Passwort)
