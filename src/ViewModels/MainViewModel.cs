@@ -12,8 +12,8 @@ namespace App.ViewModels
 {
   public class MainViewModel : ViewModelBase
   {
-    public IImage AppLogoPath { get; } = new Bitmap(AssetLoader.Open(new Uri($"avares://{Assembly.GetExecutingAssembly().GetName().Name}/Assets/Logo_App.png")));
-    public IImage ZetaLogoPath { get; } = new Bitmap(AssetLoader.Open(new Uri($"avares://{Assembly.GetExecutingAssembly().GetName().Name}/Assets/Logo_Zeta.png")));
+    public IImage AppLogo { get; } = new Bitmap(AssetLoader.Open(new Uri($"avares://{Assembly.GetExecutingAssembly().GetName().Name}/Assets/Logo_App.png")));
+    public IImage ZetaLogo { get; } = new Bitmap(AssetLoader.Open(new Uri($"avares://{Assembly.GetExecutingAssembly().GetName().Name}/Assets/Logo_Zeta.png")));
 
     public string AppVersion { get; } = $"ZEPHIR Mobile v{Assembly.GetExecutingAssembly().GetName().Version.ToString(3)}";
     public string AppCopyright { get; } = $"© 2024 VALNEFEN Datensysteme AG";

@@ -13,10 +13,10 @@ public class ViewLocator : IDataTemplate
 
         // Every "ViewModel" is replaced, namespace included: App.ViewModels.MainViewModel becomes
         // App.Views.MainView; an unresolved name returns null.
-        var viewModule = Type.GetType(data!.GetType().FullName!.Replace("ViewModel", "View"));
-        if (viewModule is not null)
+        var viewType = Type.GetType(data!.GetType().FullName!.Replace("ViewModel", "View"));
+        if (viewType is not null)
         {
-            var control = (UserControl)Activator.CreateInstance(viewModule)!;
+            var control = (UserControl)Activator.CreateInstance(viewType)!;
             control.DataContext = data;
             return control;
         }
