@@ -2,8 +2,10 @@ using Avalonia;
 using Avalonia.Platform;
 using Microsoft.Maui.Networking;
 using System;
+using System.Collections.Generic;
 using System.Net;
 using System.Net.Http;
+using System.Net.Http.Headers;
 using System.Text;
 using System.Text.Json;
 using System.Threading.Tasks;
@@ -64,10 +66,10 @@ namespace App.Models
                 client.Timeout = TimeSpan.FromSeconds(20);
                 // Basic credentials are the session key when one is stored, otherwise the
                 // password, so a stored key makes the password argument ignored here.
-                client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue(
+                client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue(
                     "Basic",
                     Convert.ToBase64String(Encoding.UTF8.GetBytes(Data.Benutzer + ":" + (string.IsNullOrEmpty(Data.SessionKey) ? Passwort : Data.SessionKey))));
-                var result = await SendRequestAsync("login", new System.Collections.Generic.Dictionary<string, string> { });
+                var result = await SendRequestAsync("login", new Dictionary<string, string>());
                 Anzeigename = result["Anzeigename"];
                 Anzeigekürzel = result["Anzeigekürzel"];
                 // Only a password sign-in stores the returned key and switches the header to it; a
@@ -75,7 +77,7 @@ namespace App.Models
                 if (string.IsNullOrEmpty(Data.SessionKey))
                 {
                     Data.SessionKey = result["SessionKey"];
-                    client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue(
+                    client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue(
                         "Basic",
                         Convert.ToBase64String(Encoding.UTF8.GetBytes(Data.Benutzer + ":" + Data.SessionKey)));
                 }
@@ -118,7 +120,7 @@ namespace App.Models
             }
         }
 
-        public async Task<System.Collections.Generic.Dictionary<string, string>> SendRequestAsync(string Path, System.Collections.Generic.Dictionary<string, string> Data)
+        public async Task<Dictionary<string, string>> SendRequestAsync(string Path, Dictionary<string, string> Data)
         {
             if (!IsConnected)
                 throw new InvalidOperationException("Nicht verbunden");
@@ -128,10 +130,10 @@ namespace App.Models
             try
             {
                 if (TestUser)
-                    return new System.Collections.Generic.Dictionary<string, string>();
+                    return new Dictionary<string, string>();
 
                 HttpResponseMessage response;
-                try { response = await client.PostAsync(Path, new StringContent(System.Text.Json.JsonSerializer.Serialize(Data), Encoding.UTF8, "application/json")); }
+                try { response = await client.PostAsync(Path, new StringContent(JsonSerializer.Serialize(Data), Encoding.UTF8, "application/json")); }
                 catch (Exception e) { throw new InvalidOperationException(e.Message + (e.InnerException == null || e.Message.Contains(e.InnerException.Message) ? null : "\n" + e.InnerException.Message), e); }
                 try { response.EnsureSuccessStatusCode(); }
                 catch (Exception e)
@@ -139,8 +141,8 @@ namespace App.Models
                     // On an error status, a JSON body with an "error" entry becomes an
                     // EingabeException; any other body, or one that fails to parse, rethrows the
                     // original status exception.
-                    System.Collections.Generic.Dictionary<string, string>? dict = null;
-                    try { dict = System.Text.Json.JsonSerializer.Deserialize<System.Collections.Generic.Dictionary<string, string>>(await response.Content.ReadAsStreamAsync()); }
+                    Dictionary<string, string>? dict = null;
+                    try { dict = JsonSerializer.Deserialize<Dictionary<string, string>>(await response.Content.ReadAsStreamAsync()); }
                     catch { }
                     if (dict?.TryGetValue("error", out string? error) == true)
                         throw new EingabeException(error);
@@ -148,7 +150,7 @@ namespace App.Models
                 }
 
                 // A literal JSON null body deserializes to null rather than throwing.
-                try { return System.Text.Json.JsonSerializer.Deserialize<System.Collections.Generic.Dictionary<string, string>>(await response.Content.ReadAsStreamAsync()); }
+                try { return JsonSerializer.Deserialize<Dictionary<string, string>>(await response.Content.ReadAsStreamAsync()); }
                 catch (Exception e) { throw new Exception("Deserlialisierung der Antwort fehlgeschlagen", e); }
             }
             finally
