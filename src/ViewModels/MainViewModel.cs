@@ -16,7 +16,7 @@ namespace App.ViewModels
     public IImage ZetaLogo { get; } = new Bitmap(AssetLoader.Open(new Uri($"avares://{Assembly.GetExecutingAssembly().GetName().Name}/Assets/Logo_Zeta.png")));
 
     public string AppVersion { get; } = $"ZEPHIR Mobile v{Assembly.GetExecutingAssembly().GetName().Version.ToString(3)}";
-    public string AppCopyright { get; } = $"© 2024 VALNEFEN Datensysteme AG";
+    public string AppCopyright { get; } = "© 2024 VALNEFEN Datensysteme AG";
 
     /// <summary>
     /// Connection changes are forwarded as changes of the derived display properties, because those

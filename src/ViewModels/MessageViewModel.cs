@@ -88,7 +88,7 @@ namespace App.ViewModels
           "OK",
           "Mehr",
           null,
-          new Action(() =>
+          () =>
           {
             var text = string.Empty;
 
@@ -114,7 +114,7 @@ namespace App.ViewModels
             }
 
             RightText = string.Empty;
-          }));
+          });
       }
     }
 
