@@ -136,7 +136,7 @@ namespace App.Models
                 try { response = await client.PostAsync(Path, new StringContent(JsonSerializer.Serialize(Data), Encoding.UTF8, "application/json")); }
                 catch (Exception e) { throw new InvalidOperationException(e.Message + (e.InnerException == null || e.Message.Contains(e.InnerException.Message) ? null : "\n" + e.InnerException.Message), e); }
                 try { response.EnsureSuccessStatusCode(); }
-                catch (Exception e)
+                catch
                 {
                     // On an error status, a JSON body with an "error" entry becomes an
                     // EingabeException; any other body, or one that fails to parse, rethrows the
